@@ -84,7 +84,7 @@ namespace mshtml
         public object children { get { return new HTMLElementCollectionClass(webBrowser, hnNode.ChildNodes); } }
         public object all { get { return new HTMLElementCollectionClass(webBrowser, hnNode.Descendants()); } }
         public string innerHTML { get { return hnNode.InnerHtml; } }
-        public string innerText { get { return HtmlEntity.DeEntitize(hnNode.InnerText); } }
+        public string innerText { get { string sText = HtmlEntity.DeEntitize(hnNode.InnerText); return sText.Length == 0 ? null : sText; } }
         public string outerHTML { get { return hnNode.OuterHtml; } }
         public string outerText { get { return innerText; } }
         public string value

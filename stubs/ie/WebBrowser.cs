@@ -1,7 +1,7 @@
 /* Stand-in for Internet Explorer's WebBrowser control, which Mono lacks: a read-only text box showing
    the page text. Pages come through WebRequest (http and file URLs, cookies kept) and are parsed by
-   HtmlAgilityPack into the mshtml DOM of Mshtml.cs. An attachment opens a modal "File Download" form;
-   Save writes the file into the registry's "Default Download Directory", as IE does. */
+   HtmlAgilityPack into the mshtml DOM of Mshtml.cs. An attachment opens a "File Download" form beside the
+   page; its Save writes the file into the registry's "Default Download Directory", as IE does. */
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -147,19 +147,21 @@ namespace System.Windows.Forms
         {
             string sFileName = new ContentDisposition(wrResponse.Headers["Content-Disposition"]).FileName;
             Form formDownload = new Form { Text = "File Download", Width = 400, Height = 140 };
-            Button btnSave = new Button { Text = "Save", DialogResult = DialogResult.OK, Top = 50, Left = 10 };
-            Button btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Top = 50, Left = 100 };
+            Button btnSave = new Button { Text = "Save", Top = 50, Left = 10 };
+            Button btnCancel = new Button { Text = "Cancel", Top = 50, Left = 100 };
             formDownload.Controls.AddRange(new Control[] { new Label { Text = "Do you want to save " + sFileName + "?", Width = 380, Top = 15, Left = 10 }, btnSave, btnCancel });
             formDownload.AcceptButton = btnSave;
             formDownload.CancelButton = btnCancel;
-            if (formDownload.ShowDialog(FindForm()) == DialogResult.OK)
+            btnSave.Click += delegate
             {
                 RegistryKey rkMain = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main");
                 string sDirectory = rkMain == null ? "" : (string)rkMain.GetValue("Default Download Directory", "");
                 using (FileStream fsFile = File.Create(Path.Combine(sDirectory, sFileName))) wrResponse.GetResponseStream().CopyTo(fsFile);
-            }
-            wrResponse.Close();
-            formDownload.Dispose();
+                formDownload.Close();
+            };
+            btnCancel.Click += delegate { formDownload.Close(); };
+            formDownload.FormClosed += delegate { wrResponse.Close(); };
+            formDownload.Show(FindForm());
         }
     }
 

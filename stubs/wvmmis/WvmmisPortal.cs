@@ -91,7 +91,7 @@ namespace Wvmmis
         private static string Page(string sTitle, string sContent, bool bLinks)
         {
             return "<html><head><title>" + sTitle + "</title></head><body><h1>" + sTitle + "</h1>" + (bLinks ?
-                "<div><a href='/Home'>File Exchange</a> | <a href='/Upload'>X12 Upload</a> | <a href='/Reports'>Claim (837)</a> | " +
+                "<div><a href='/Home'><img src='/logo.gif'></a> <a href='/Home'>File Exchange</a> | <a href='/Upload'>X12 Upload</a> | <a href='/Reports'>Claim (837)</a> | " +
                 "<a href='/Remits'>Finance (835, 820)</a> | <a href='/SignOut'>Sign Out</a></div>" : "") + sContent + "</body></html>";
         }
 
@@ -178,7 +178,7 @@ namespace Wvmmis
                 string sLink = "<a href='/File?name=" + Uri.EscapeDataString(Path.GetFileName(sFile)) + "'>";
                 sbRows.Append(bRemittances ?
                     "<tr id='" + GRID_ROW + iRow + "'><td>" + sDate + "</td><td>" + asIsa[6].Trim() + "</td><td><span id='remit" + iRow + "'>" + sLink + "835</a></span></td></tr>" :
-                    "<tr><td class='report-nowrap'>" + sDate + "</td><td><span id='report" + iRow + "'>" + sLink + sType + " " + Path.GetFileName(sFile) + "</a></span></td></tr>");
+                    "<tr><td class='report-nowrap'>" + sDate + "</td><td><span id='report" + iRow + "'>" + sLink + sType + "</a></span></td></tr>");
                 iRow++;
             }
             return Page(bRemittances ? "Finance (835, 820)" : "Claim (837)", "<table><tbody>" + sbRows + "</tbody></table>", true);

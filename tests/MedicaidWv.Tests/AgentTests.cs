@@ -114,13 +114,13 @@ namespace MedicaidWv.Tests
         [Fact]
         public void ClaimsRunUploadsClaimsAndDownloadsTheReportsOfTheDate()
         {
-            Assert.Contains("Files uploaded: 1, files downloaded: 3", RunAgent("1", "Secret#1", ""));
+            Assert.Contains("Files uploaded: 1, files downloaded: 4", RunAgent("1", "Secret#1", ""));
             Assert.True(File.Exists(Path.Combine(sRun, "portal", "Uploaded", "claim837.x12")));
-            Assert.Equal(new[] { "f1.x12", "f2.x12", "f3.x12" }, Downloads());
+            Assert.Equal(new[] { "f1.x12", "f2.x12", "f3.x12", "f7.x12" }, Downloads());
         }
 
         [Fact]
-        public void RemittanceRunDownloadsThe835sOfEachSender()
+        public void RemittanceRunDownloadsBoth835sOfOneSender()
         {
             Assert.Contains("Files uploaded: 0, files downloaded: 2", RunAgent("4", "Secret#1", ""));
             Assert.Equal(new[] { "f5.x12", "f6.x12" }, Downloads());
@@ -140,7 +140,7 @@ namespace MedicaidWv.Tests
         {
             string sActivity = RunAgent("1", "Secret#1", "expired");
             Assert.Contains("Password changed", sActivity);
-            Assert.Contains("Files uploaded: 1, files downloaded: 3", sActivity);
+            Assert.Contains("Files uploaded: 1, files downloaded: 4", sActivity);
         }
     }
 }

@@ -158,7 +158,7 @@ namespace WebEcs
 
                                                                 if (!bFileDateFound) break;
 
-                                                                htFileList.Add(sHtmlelementInnerText, htmlelementTableField.id);
+                                                                AddFileToList(htFileList, sHtmlelementInnerText, htmlelementTableField.id);
                                                                 break;
                                                             }
                                                         }
@@ -263,11 +263,11 @@ namespace WebEcs
 
                                                                 if (sHtmlelementInnerText.Equals(@"835"))
                                                                 {
-                                                                    htFileList.Add(sParentSenderId, htmlelementTableField.id);
+                                                                    AddFileToList(htFileList, sParentSenderId, htmlelementTableField.id);
                                                                 }
                                                                 else
                                                                 {
-                                                                    htFileList.Add(sHtmlelementInnerText, htmlelementTableField.id);
+                                                                    AddFileToList(htFileList, sHtmlelementInnerText, htmlelementTableField.id);
                                                                 }
 
                                                                 break;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -52,12 +53,21 @@ namespace WebEcs
             IHTMLElement htmlelementLink = null;
             foreach (IHTMLElement htmlelement in GetDocument().all)
             {
-                if (htmlelementLink == null && htmlelement.tagName.ToUpper().Equals("A") && htmlelement.innerText.Trim().Equals(sLinkText))
+                if (htmlelementLink == null && htmlelement.tagName.ToUpper().Equals("A") && htmlelement.innerText != null && htmlelement.innerText.Trim().Equals(sLinkText))
                 {
                     htmlelementLink = htmlelement;
                 }
             }
             return ClickAndWait(htmlelementLink, "ClickLink");
+        }
+
+        /* a file name may stand in several rows: each file once, after the first under its name and id */
+        public void AddFileToList(Hashtable htFileList, String sFileName, String sFileId)
+        {
+            if (!htFileList.ContainsValue(sFileId))
+            {
+                htFileList[htFileList.ContainsKey(sFileName) ? sFileName + " " + sFileId : sFileName] = sFileId;
+            }
         }
 
         public bool FindText(String sText)

@@ -114,6 +114,13 @@ namespace WebEcs
                 medicaidWvMain.sViewerFileLink = (String)deViewerFile.Value;
                 int iFileCount = Directory.GetFiles(webScript.sDownloadDirectory).Length;
                 webDriver.ClickElement(medicaidWvMain.sViewerFileLink);
+                /* the browser saves the file once its download window is answered: wait up to a minute for it */
+                DateTime dtDownloadTimeOut = DateTime.Now.AddMinutes(1);
+                while (Directory.GetFiles(webScript.sDownloadDirectory).Length == iFileCount && DateTime.Now < dtDownloadTimeOut)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
                 if (Directory.GetFiles(webScript.sDownloadDirectory).Length == iFileCount + 1)
                 {
                     medicaidWvMain.iViewerFilesDownloaded++;
