@@ -71,7 +71,7 @@ namespace WebEcs
             
             DisableIePopupBlocker();
             
-            new AutoIePopUp(this, null, "MedicaidWv.exe", "MedicaidWv.svchost.exe");
+            new AutoIePopUp(this, null, "MedicaidWv.exe", "MedicaidWv.vshost.exe");
             new CheckForUserAbort(this, null);
             
             /* Web ECS specifics */
