@@ -21,7 +21,6 @@ namespace mshtml
         string innerHTML { get; }
         string innerText { get; }
         string outerHTML { get; }
-        string outerText { get; }
         object getAttribute(string strAttributeName, int lFlags);
         void click();
     }
@@ -86,7 +85,6 @@ namespace mshtml
         public string innerHTML { get { return hnNode.InnerHtml; } }
         public string innerText { get { string sText = HtmlEntity.DeEntitize(hnNode.InnerText); return sText.Length == 0 ? null : sText; } }
         public string outerHTML { get { return hnNode.OuterHtml; } }
-        public string outerText { get { return innerText; } }
         public string value
         {
             get { return hnNode.GetAttributeValue("value", ""); }

@@ -95,36 +95,29 @@ namespace WebEcs
 
             HTMLDocument dom = (HTMLDocument)webMain.Document.DomDocument;
             IHTMLElementCollection htmlelementcollTable, htmlelementcollTableRow, htmlelementcollTableColumn;
-            IHTMLElement htmlelementTable, htmlelementTableRow, htmlelementTableColumn, htmlelementTableSpan;
 
             bool bFileDateFound = false;
             htmlelementcollTable = ((DispHTMLDocument)dom).all;
-            foreach (IHTMLElement myTable in htmlelementcollTable)
+            foreach (IHTMLElement htmlelementTable in htmlelementcollTable)
             {
-                htmlelementTable = myTable;                
                 if (htmlelementTable.tagName.ToUpper().Equals("TABLE"))
                 {
                     htmlelementcollTableRow = (IHTMLElementCollection)htmlelementTable.children;      
-                    foreach (IHTMLElement myTableRow in htmlelementcollTableRow)
+                    foreach (IHTMLElement htmlelementTableRow in htmlelementcollTableRow)
                     {
-                        htmlelementTableRow = myTableRow;
                         if (htmlelementTableRow.tagName.ToUpper().Equals("TBODY"))
                         {
                             htmlelementcollTableColumn = (IHTMLElementCollection)htmlelementTableRow.children;                      
-                            foreach (IHTMLElement myTableColumn in htmlelementcollTableColumn)
+                            foreach (IHTMLElement htmlelementTableColumn in htmlelementcollTableColumn)
                             {
-                                htmlelementTableColumn = myTableColumn;
                                 if (htmlelementTableColumn.tagName.ToUpper().Equals("TR"))
                                 {
                                     IHTMLElementCollection htmlelementcollTableSpan = (IHTMLElementCollection)htmlelementTableColumn.children;
-                                    foreach (IHTMLElement myTableSpan in htmlelementcollTableSpan)
+                                    foreach (IHTMLElement htmlelementTableSpan in htmlelementcollTableSpan)
                                     {
-                                        htmlelementTableSpan = myTableSpan;
-
                                         if (htmlelementTableSpan.tagName.ToUpper().Equals("TD"))
                                         {
                                             string sHtmlelementOuterHtml = htmlelementTableSpan.outerHTML;
-                                            string sHtmlelementOuterText = htmlelementTableSpan.outerText;
                                             string sHtmlelementInnerHtml = htmlelementTableSpan.innerHTML;
                                             string sHtmlelementInnerText = htmlelementTableSpan.innerText;
 
@@ -182,26 +175,20 @@ namespace WebEcs
 
             HTMLDocument dom = (HTMLDocument)webMain.Document.DomDocument;
             IHTMLElementCollection htmlelementcollTable, htmlelementcollTableRow, htmlelementcollTableColumn;
-            IHTMLElement htmlelementTable, htmlelementTableRow, htmlelementTableColumn;
 
             htmlelementcollTable = ((DispHTMLDocument)dom).all;            
-            foreach (IHTMLElement myTable in htmlelementcollTable)
+            foreach (IHTMLElement htmlelementTable in htmlelementcollTable)
             {
-                htmlelementTable = myTable;
-
                 if (htmlelementTable.tagName.ToUpper().Equals("TABLE"))
                 {
                     htmlelementcollTableRow = (IHTMLElementCollection)htmlelementTable.children;
-                    foreach (IHTMLElement myTableRow in htmlelementcollTableRow)
+                    foreach (IHTMLElement htmlelementTableRow in htmlelementcollTableRow)
                     {
-                        htmlelementTableRow = myTableRow;
-
                         if (htmlelementTableRow.tagName.ToUpper().Equals("TBODY"))
                         {
                             htmlelementcollTableColumn = (IHTMLElementCollection)htmlelementTableRow.children;
-                            foreach (IHTMLElement myTableColumns in htmlelementcollTableColumn)
+                            foreach (IHTMLElement htmlelementTableColumn in htmlelementcollTableColumn)
                             {
-                                htmlelementTableColumn = myTableColumns;
                                 if (htmlelementTableColumn.tagName.ToUpper().Equals("TR"))
                                 {
                                     /* ctl00_PlaceHolderMain_Webpart_ucCommonReport_ReportGrid_ctl00__0  * is row */
@@ -215,13 +202,10 @@ namespace WebEcs
                                         bool bFileDateFound = false, bFileTypeFound = false;
                                         string sParentSenderId = "";
 
-                                        foreach (IHTMLElement htmlelementcollTableSpans in htmlelementcollTableSpan)
+                                        foreach (IHTMLElement htmlelementTableSpan in htmlelementcollTableSpan)
                                         {
-                                            IHTMLElement htmlelementTableColumns = (IHTMLElement)htmlelementcollTableSpans;
-                                            string sHtmlelementOuterHtml = htmlelementTableColumns.outerHTML;
-                                            string sHtmlelementOuterText = htmlelementTableColumns.outerText;
-                                            string sHtmlelementInnerHtml = htmlelementTableColumns.innerHTML;
-                                            string sHtmlelementInnerText = htmlelementTableColumns.innerText;
+                                            string sHtmlelementInnerHtml = htmlelementTableSpan.innerHTML;
+                                            string sHtmlelementInnerText = htmlelementTableSpan.innerText;
 
                                             if (sHtmlelementInnerHtml != null && sHtmlelementInnerText != null)
                                             {
@@ -255,7 +239,7 @@ namespace WebEcs
                                                     {
                                                         if (bFileTypeFound)
                                                         {
-                                                            IHTMLElementCollection htmlelementcollTableField = (IHTMLElementCollection)htmlelementTableColumns.all;
+                                                            IHTMLElementCollection htmlelementcollTableField = (IHTMLElementCollection)htmlelementTableSpan.all;
                                                             foreach (IHTMLElement myTableField in htmlelementcollTableField)
                                                             {
                                                                 IHTMLSpanElement htmlspanelementTableField = (IHTMLSpanElement)myTableField;

@@ -80,7 +80,7 @@ namespace WebEcs
 
         private DispHTMLDocument GetDocument()
         {
-            return (DispHTMLDocument)(HTMLDocument)webMain.Document.DomDocument;
+            return (HTMLDocument)webMain.Document.DomDocument;
         }
 
         private IHTMLElement GetElementByNameOrId(String sNameOrId)
